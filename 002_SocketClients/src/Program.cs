@@ -9,7 +9,7 @@ namespace SocketClients
         {
             try
             {
-                string hostName = "192.168.70.100";
+                string hostName = args.Length > 0 ? args[0] : "192.168.70.100";
                 int port = 1232;
                 short iterations = 10;
                 // The using block disposes the client when the block ends, including when an
