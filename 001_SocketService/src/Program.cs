@@ -1,4 +1,5 @@
 using System;
+using Snda.Qidian.Tools.SocketLib;
 
 namespace SocketService
 {
@@ -10,7 +11,7 @@ namespace SocketService
             {
                 int port = 1232;
 
-                Snda.Qidian.Tools.SocketLib.SocketListener listener = new Snda.Qidian.Tools.SocketLib.SocketListener(10, 32767);
+                SocketListener listener = new SocketListener(10, 32767);
 
                 // Init must run before Start, so the listener is fully set up before it accepts
                 // connections on the port.
